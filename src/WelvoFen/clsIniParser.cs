@@ -1,0 +1,161 @@
+// --------------------------------------------------------------------
+// clsIni.cs : 1.0.0.0
+//
+// BREWMP Platform VerificationSuite utility
+// --------------------------------------------------------------------
+
+using System;
+using System.Collections;
+using System.IO;
+
+
+namespace WelvoFen
+{
+    //////////////////////////////////////////////////////////////////////////////
+    // clsIniParser - tokenize and accesses to ini file key/value pairs
+    ///////////////////////////////////////////////////////////////////////////////
+    public class clsIniParser
+    {
+        /// <summary>
+        /// Keys from every section share one flat table; only the first section is read.
+        /// </summary>
+        Hashtable data = new Hashtable();
+        string filepath;
+
+        ////////////////////////////////////////////////////////////////////////
+        // name: Ctor()
+        // desc: Ctor, imports the ini file
+        ////////////////////////////////////////////////////////////////////////
+        public clsIniParser(string filepath)
+        {
+            if (false == ImportIni(filepath))
+            {
+                Exception exInner = new Exception("clsIniParser() could not import " + filepath);
+                throw exInner;
+            }
+        }
+
+        ////////////////////////////////////////////////////////////////////////
+        // name: ImportIni
+        // desc: import the file to the internal datastructure
+        ////////////////////////////////////////////////////////////////////////
+        public bool ImportIni(string filepath)
+        {
+            StreamReader sr;
+            this.filepath = filepath;
+
+            try
+            {
+                sr = new StreamReader(filepath);
+            }
+            catch
+            {
+                return false;
+            }
+
+            try
+            {
+                // ignore the data until we get to our section
+                bool bGo = false;
+
+                // Reads the first [section]; a blank line ends it and the next [header] starts
+                // reading again.
+                do
+                {
+                    // Same pattern as ImportPL: an empty file gives null here and StartsWith
+                    // throws.
+                    string s = sr.ReadLine();
+
+                    // skip comment lines
+                    if (s.StartsWith("#") == false)
+                    {
+
+                        if (bGo == false)
+                        {
+                            if (s.StartsWith("[") && s.EndsWith("]"))
+                            {
+                                bGo = true;
+                            }
+                        }
+                        else if (bGo == true)
+                        {
+                            // process the data
+                            if (s == "" || s == null)
+                            {
+                                bGo = false;
+                            }
+                            else
+                            {
+                                // Splits on every '=', so a value holding '=' keeps only the text
+                                // before its second '='; a line without '=' fails Put and the
+                                // import returns false.
+                                string[] key_val_pair = s.Split('=');
+                                try
+                                {
+                                    // A duplicate key makes Hashtable.Add throw, so the whole
+                                    // import fails.
+                                    Put(key_val_pair[0], key_val_pair[1]);
+                                }
+                                catch
+                                {
+                                    // Returning inside the try still runs the finally block, so
+                                    // the reader is closed.
+                                    return false;
+                                }
+                            }
+                        }
+                    }
+
+                } while (sr.Peek() != -1);
+
+            }
+            catch (System.Exception e)
+            {
+                throw e;
+            }
+            finally
+            {
+                sr.Close();
+            }
+
+            return true;
+        }
+
+        ////////////////////////////////////////////////////////////////////////
+        // Put : puts a key value pair into the data structure
+        ////////////////////////////////////////////////////////////////////////
+        public void Put(string key, string val)
+        {
+            data.Add(key, val);
+        }
+
+        /////////////////////////////////////////////////////////////////////////
+        // Get: return the value matching the key
+        /////////////////////////////////////////////////////////////////////////
+        public string Get(string section, string key)
+        {
+            // The section is ignored, and "\0" is appended to every value; a missing key gives
+            // just "\0".
+            return (string)data[key] + "\0";
+        }
+
+        /////////////////////////////////////////////////////////////////////////
+        // Return all keys in an array of strings
+        ////////////////////////////////////////////////////////////////////////
+        public string[] GetKeys(string section)
+        {
+            // Returns every key from the file whatever section is requested; Hashtable order is
+            // not file order.
+            string[] holder = new string[data.Count];
+
+            int ndx = 0;
+
+            foreach (string val in data.Keys)
+            {
+                holder[ndx++] = val;
+            }
+
+            return holder;
+        }
+    }
+}
