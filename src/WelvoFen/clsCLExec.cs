@@ -94,8 +94,12 @@ namespace WelvoFen
         void pProcess_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             // The final event of each stream has null Data, which appends a bare '\n'.
-            _stderr += e.Data + '\n';
-            Output += e.Data + '\n';
+            // Both handlers run at once on their own threads, so each append is locked.
+            lock(this)
+            {
+                _stderr += e.Data + '\n';
+                Output += e.Data + '\n';
+            }
 
             if(con != null)
             {
@@ -108,8 +112,11 @@ namespace WelvoFen
         // Standard output handler
         void pProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            _stdout += e.Data + '\n';
-            Output += e.Data + '\n';
+            lock(this)
+            {
+                _stdout += e.Data + '\n';
+                Output += e.Data + '\n';
+            }
 
             if(con != null)
             {
