@@ -499,8 +499,8 @@ namespace debugbot
                 // gets the path to the platform pro kit
                 cl.Exec(sPM, cmdLine);
 
-                // Output may return "Platform [name] does not exist"
-                string output = cl.Output;
+                // Output may return "Platform [name] does not exist", after a bare '\n' from stderr
+                string output = cl.Output.Trim();
 
                 // PM.exe reports an unknown platform as text, not as an error, so the output
                 // itself is checked for the message.
