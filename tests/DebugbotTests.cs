@@ -211,5 +211,26 @@ namespace tests
             AssertError("Error: Platform [9.9.9.9 PRO] does not exist.", "-platformpro \"9.9.9.9 PRO\" " + Alarm + X86);
             AssertError("Error: ApiKit \"nokit\" does not exist.", "-apikit nokit " + Alarm + X86);
         }
+
+        [Fact]
+        public void TbiniKeysReachPvstestbotWhole()
+        {
+            File.WriteAllText(Path.Combine(tempDir, "tb.ini"), "[PVSTESTBOT]\nr=PVSMODE=100\ntimeout=1000\neid=7\n");
+            string sOut = Run("-v -destdir out " + Alarm + X86 + "-ide VS2008 -tbini tb.ini");
+
+            Assert.DoesNotContain("\0", sOut);
+            foreach (string sKey in new[] { " -r=PVSMODE=100 ", " -timeout=1000 ", " -eid=7 " })
+            {
+                Assert.Contains(sKey, sOut);
+            }
+            Assert.Contains("Loading Database of kit 1.1.0.160 on target 7200_X86_Linux", sOut);
+        }
+
+        [Fact]
+        public void OptionGivenNoValueGivesItsOwnMessage()
+        {
+            Assert.StartsWith("Error: No directory specified for -destdir command.", Run("-destdir"));
+            Assert.StartsWith("Error: You must specify at least one module", Run("-s -destdir out -module " + X86 + "-ide VS2008"));
+        }
     }
 }

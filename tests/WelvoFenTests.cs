@@ -61,6 +61,7 @@ namespace tests
             Assert.Equal(0, cp.GetCommamd("target", out parms));
             Assert.Equal(new[] { "t" }, parms.Cast<string>());
             Assert.Equal(0, cp.GetCommamd("v", out parms));
+            Assert.Null(parms);
             Assert.Equal(1, cp.GetCommamd("ide", out parms));
         }
 
@@ -72,7 +73,7 @@ namespace tests
             clsIniParser ip = new clsIniParser(sFile);
 
             Assert.Equal(new[] { "destdir", "ide" }, ip.GetKeys("DEBUGBOT").OrderBy(k => k));
-            Assert.StartsWith("VS2008", ip.Get("DEBUGBOT", "ide"));
+            Assert.Equal("VS2008", ip.Get("DEBUGBOT", "ide"));
 
             File.WriteAllText(sFile, "[DEBUGBOT]\nide=VS2008\nide=VS2010\n");
             Assert.Throws<Exception>(() => new clsIniParser(sFile));

@@ -94,17 +94,22 @@ namespace WelvoFen {
         ///////////////////////////////////////////////////////////////////////
         // GetCommand : This returns the parameter string[] associated with
         //              the specified key. If the key was not found, returns
-        //              1, else returns 0, with the params in out Array parms.
+        //              1, else returns 0, with the params in out Array parms,
+        //              or null when the command was given no params.
         ///////////////////////////////////////////////////////////////////////
         public int GetCommamd(string cmd, out Array parms)
         {
-            // A flag given with no values is stored as an empty array, not null, so it still
-            // returns 0; a null parms here always means the command is absent.
             parms = (Array)commands[cmd];
 
             if(parms == null)
             {
                 return 1;
+            }
+
+            // A flag given with no values is stored as an empty array and handed back as null.
+            if(parms.Length == 0)
+            {
+                parms = null;
             }
 
             return 0;

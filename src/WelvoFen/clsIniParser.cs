@@ -86,10 +86,9 @@ namespace WelvoFen
                             }
                             else
                             {
-                                // Splits on every '=', so a value holding '=' keeps only the text
-                                // before its second '='; a line without '=' fails Put and the
-                                // import returns false.
-                                string[] key_val_pair = s.Split('=');
+                                // Splits on the first '=' only, so a value keeps every '=' it
+                                // holds; a line without '=' fails Put and the import returns false.
+                                string[] key_val_pair = s.Split(new char[] { '=' }, 2);
                                 try
                                 {
                                     // A duplicate key makes Hashtable.Add throw, so the whole
@@ -134,9 +133,8 @@ namespace WelvoFen
         /////////////////////////////////////////////////////////////////////////
         public string Get(string section, string key)
         {
-            // The section is ignored, and "\0" is appended to every value; a missing key gives
-            // just "\0".
-            return (string)data[key] + "\0";
+            // The section is ignored; a missing key gives null.
+            return (string)data[key];
         }
 
         /////////////////////////////////////////////////////////////////////////

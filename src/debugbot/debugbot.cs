@@ -322,9 +322,9 @@ namespace debugbot
         //////////////////////////////////////////////////////////////////////////
         private void DoHelpCommand(Array parms)
         {
-            // Prints the options named in parms, or all of them when parms is empty.
+            // Prints the options named in parms, or all of them when parms is empty or null.
             Version ver = Assembly.GetExecutingAssembly().GetName().Version;
-            ArrayList clist = new ArrayList(parms);
+            ArrayList clist = (parms != null) ? new ArrayList(parms) : new ArrayList();
 
             Console.WriteLine("debugbot.exe Version: " + ver.ToString());
             Console.WriteLine("");
@@ -931,8 +931,6 @@ namespace debugbot
                 string[] keys = ip.GetKeys("TESTBOT");
                 foreach (string key in keys)
                 {
-                    // Get appends "\0" to the value, so the NUL character ends up in the command
-                    // line.
                     string val = ip.Get("TESTBOT", key);
 
                     // map the old toolsvs2008 "verbose" to the new toolsts "v"
@@ -1103,8 +1101,6 @@ namespace debugbot
             {
                 string val = ip.Get("DEBUGBOT", key);
 
-                // The value includes the trailing "\0" from Get, which the regex skips as a
-                // separator.
                 var matchList =
                     (from Match m in srx.Matches(val)
                      where m.Groups["token"].Success
