@@ -109,6 +109,13 @@ namespace tests
             Assert.Contains("Opening VS2008 on out/VS2008.proj", sOut);
             Assert.Equal("kit=1.1.0.160 PRO\ntarget=QISA arm11mpcore & Linux\nsource=" + kit + "\\apps\\alarmclock\n"
                          + "source=" + kit + "\\apps\\calculator\n", Project("out/VS2008.proj"));
+
+            // a version without " PRO", as in the INI example, and a blank line in the module map
+            string map = Path.Combine(tempDir, "toolset/pvs/1.1.0.160/documentation/map/modulemap.pl");
+            File.WriteAllText(map, File.ReadAllText(map).Replace("= (\n", "= (\n\n"));
+            sOut = Run("-v -destdir out2 -platformpro 1.1.0.160 " + Alarm + Qisa + "-ide VS2008");
+            Assert.Contains("pvstestbot.exe load -v -kit=1.1.0.160 -target=", sOut);
+            Assert.StartsWith("kit=1.1.0.160\n", Project("out2/VS2008.proj"));
         }
 
         [Fact]

@@ -75,6 +75,11 @@ namespace tests
             Assert.Equal(new[] { "destdir", "ide" }, ip.GetKeys("DEBUGBOT").OrderBy(k => k));
             Assert.Equal("VS2008", ip.Get("DEBUGBOT", "ide"));
 
+            File.WriteAllText(sFile, "[DEBUGBOT]\nv=1\nide=VS2008\n\n[TESTBOT]\nv=2\n[PVSTESTBOT]\nv=3\ntimeout=9\n");
+            ip = new clsIniParser(sFile);
+            Assert.Equal("1", ip.Get("DEBUGBOT", "v"));
+            Assert.Equal("9", ip.Get("PVSTESTBOT", "timeout"));
+
             File.WriteAllText(sFile, "[DEBUGBOT]\nide=VS2008\nide=VS2010\n");
             Assert.Throws<Exception>(() => new clsIniParser(sFile));
             File.Delete(sFile);
@@ -92,6 +97,17 @@ namespace tests
             Assert.Contains("err\n", cl.StdErr);
             Assert.Contains("out\n", cl.Output);
             Assert.Contains("err\n", cl.Output);
+
+            // both streams at once, into a file log: no line is lost
+            string sLog = Path.GetTempFileName();
+            clsLog log = new clsLog(sLog, false, true);
+            cl.con = log;
+            cl.Exec("sh", "-c \"seq 5000 & seq 5000 1>&2; wait\"");
+            log.CloseLog();
+
+            Assert.Equal(10000, cl.Output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length);
+            Assert.Equal(10001, File.ReadAllLines(sLog).Length);    // the command line, then each line
+            File.Delete(sLog);
         }
     }
 }

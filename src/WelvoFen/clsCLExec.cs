@@ -88,39 +88,50 @@ namespace WelvoFen
             // WaitForExit with no timeout waits until the async streams are drained, so Output is
             // complete when this returns; exit codes are not checked.
             pProcess.WaitForExit();
+            pProcess.Close();
         }
 
         // Error output handler
         void pProcess_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            // The final event of each stream has null Data, which appends a bare '\n'.
-            // Both handlers run at once on their own threads, so each append is locked.
+            // The final event of each stream has null Data, which adds nothing.
+            if(e.Data == null)
+            {
+                return;
+            }
+
+            // Both handlers run at once on their own threads, so each append and log line is locked.
             lock(this)
             {
                 _stderr += e.Data + '\n';
                 Output += e.Data + '\n';
-            }
 
-            if(con != null)
-            {
-                // Standard error lines are logged as non-verbose, so they show without -v but are
-                // still hidden by -s.
-                con.WriteLine(e.Data, false);
+                if(con != null)
+                {
+                    // Standard error lines are logged as non-verbose, so they show without -v but are
+                    // still hidden by -s.
+                    con.WriteLine(e.Data, false);
+                }
             }
         }
 
         // Standard output handler
         void pProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
+            if(e.Data == null)
+            {
+                return;
+            }
+
             lock(this)
             {
                 _stdout += e.Data + '\n';
                 Output += e.Data + '\n';
-            }
 
-            if(con != null)
-            {
-                con.WriteLine(e.Data, true);
+                if(con != null)
+                {
+                    con.WriteLine(e.Data, true);
+                }
             }
         }
 

@@ -17,7 +17,7 @@ namespace WelvoFen
     public class clsIniParser
     {
         /// <summary>
-        /// Keys from every section share one flat table; only the first section is read.
+        /// Keys from every section share one flat table.
         /// </summary>
         Hashtable data = new Hashtable();
         string filepath;
@@ -58,16 +58,18 @@ namespace WelvoFen
                 // ignore the data until we get to our section
                 bool bGo = false;
 
-                // Reads the first [section]; a blank line ends it and the next [header] starts
+                // The keys of the section being read: a key may stand once in each section.
+                Hashtable sectionKeys = new Hashtable();
+
+                // Reads from the first [section]; a blank line ends it and the next [header] starts
                 // reading again.
                 do
                 {
-                    // Same pattern as ImportPL: an empty file gives null here and StartsWith
-                    // throws.
+                    // Same pattern as ImportPL: an empty file gives null here.
                     string s = sr.ReadLine();
 
                     // skip comment lines
-                    if (s.StartsWith("#") == false)
+                    if (s != null && s.StartsWith("#") == false)
                     {
 
                         if (bGo == false)
@@ -75,6 +77,7 @@ namespace WelvoFen
                             if (s.StartsWith("[") && s.EndsWith("]"))
                             {
                                 bGo = true;
+                                sectionKeys.Clear();
                             }
                         }
                         else if (bGo == true)
@@ -84,6 +87,11 @@ namespace WelvoFen
                             {
                                 bGo = false;
                             }
+                            else if (s.StartsWith("[") && s.EndsWith("]"))
+                            {
+                                // the next section, with no blank line before it
+                                sectionKeys.Clear();
+                            }
                             else
                             {
                                 // Splits on the first '=' only, so a value keeps every '=' it
@@ -91,9 +99,14 @@ namespace WelvoFen
                                 string[] key_val_pair = s.Split(new char[] { '=' }, 2);
                                 try
                                 {
-                                    // A duplicate key makes Hashtable.Add throw, so the whole
-                                    // import fails.
-                                    Put(key_val_pair[0], key_val_pair[1]);
+                                    // A key repeated in one section makes Hashtable.Add throw,
+                                    // so the whole import fails; a key that an earlier section
+                                    // holds keeps its first value.
+                                    sectionKeys.Add(key_val_pair[0], key_val_pair[1]);
+                                    if (data.ContainsKey(key_val_pair[0]) == false)
+                                    {
+                                        Put(key_val_pair[0], key_val_pair[1]);
+                                    }
                                 }
                                 catch
                                 {

@@ -67,16 +67,18 @@ namespace debugbot
 
                 AddMod(testmodule, path);
 
-                // Unlike AddMod this Add is not guarded, so a repeated suiteName throws out of the
-                // import.
-                framework.Add(testmodule, type);
+                // As in AddMod, a repeated suiteName keeps its first entry.
+                if(false == framework.ContainsKey(testmodule))
+                {
+                    framework.Add(testmodule, type);
+                }
             }
         }
 
         public void ImportPL(string mapfile)
         { 
             // Parses Perl hash blocks: a line naming %ModToFilePath or %TestCaseToFilePath starts
-            // a block, ");" ends it, and each line in between is 'name' => 'path\file'.
+            // a block, ");" ends it, and each non-blank line in between is 'name' => 'path\file'.
             StreamReader sr = new StreamReader(mapfile);
             string[] splitter = { " => " };
 
@@ -87,12 +89,11 @@ namespace debugbot
 
                 do
                 {
-                    // ReadLine runs before the Peek check, so an empty file gives null here and
-                    // s.StartsWith throws.
+                    // ReadLine runs before the Peek check, so an empty file gives null here.
                     string s = sr.ReadLine();
 
                     // skip comment lines
-                    if (false == s.StartsWith("#"))
+                    if (null != s && false == s.StartsWith("#"))
                     {
                         if (s.Contains("%ModToFilePath"))
                         {
@@ -110,7 +111,7 @@ namespace debugbot
                         {
                             bTestInProgress = false;
                         }
-                        else if(bModInProgress == true || bTestInProgress == true)
+                        else if((bModInProgress == true || bTestInProgress == true) && "" != s.Trim())
                         { 
                             s = s.Trim();
                             string[] tokens = s.Split(splitter, 2, StringSplitOptions.None);
@@ -124,9 +125,11 @@ namespace debugbot
                             // removes.
                             string dir = tokens[1].Substring(1, tokens[1].Length - 2);
 
-                            // Keeps only the directory by cutting at the last backslash; a path
-                            // without one makes LastIndexOf return -1 and Substring throw.
-                            dir = dir.Substring(0, dir.LastIndexOf('\\'));
+                            // Keeps only the directory by cutting at the last backslash, with
+                            // forward slashes read as backslashes as in ImportXML; a bare file
+                            // name lies in the kit's own folder, "".
+                            dir = dir.Replace('/', '\\');
+                            dir = dir.Substring(0, Math.Max(0, dir.LastIndexOf('\\')));
 
                             if(bModInProgress == true)
                             {

@@ -499,7 +499,7 @@ namespace debugbot
                 // gets the path to the platform pro kit
                 cl.Exec(sPM, cmdLine);
 
-                // Output may return "Platform [name] does not exist", after a bare '\n' from stderr
+                // Output may return "Platform [name] does not exist", ending in '\n'
                 string output = cl.Output.Trim();
 
                 // PM.exe reports an unknown platform as text, not as an error, so the output
@@ -981,7 +981,8 @@ namespace debugbot
 
             if("" != PlatformVer)
             {
-                kit = PlatformVer.Substring(0, PlatformVer.IndexOf(" PRO"));
+                // The kit is the version before " PRO", or the whole version when it has no " PRO".
+                kit = PlatformVer.Split(new string[] { " PRO" }, StringSplitOptions.None)[0];
                 cmdLine += "-kit=" + kit + " ";
             }
             else 
