@@ -504,13 +504,11 @@ namespace debugbot
 
                 // PM.exe reports an unknown platform as text, not as an error, so the output
                 // itself is checked for the message.
-                if(output.StartsWith("Platform ") && output.Trim().EndsWith("does not exist."))
+                if(output.StartsWith("Platform ") && output.EndsWith("does not exist."))
                 {
                     Exception exInner = new Exception("Error: " + output);
                     throw exInner;
                 }
-
-                output = output.Trim();
 
                 // Swaps "\platform" for "\pvs" in the kit path to reach the verification-suite
                 // tree, e.g. C:\kits\platform\1.1 becomes C:\kits\pvs\1.1; only that exact
@@ -1089,11 +1087,9 @@ namespace debugbot
         ////////////////////////////////////////////////////////////////////////
         private void ImportIniCommands(ref clsIniParser ip, ref clsCmdParser cp)
         {
-            RegexOptions options = new RegexOptions();
-
             // Each token is either a double-quoted run, where an escaped \" does not end it, or a
             // run of word characters; e.g. "a b" c gives ["a b", "c"].
-            Regex srx = new Regex(@"((""((?<token>.*?)(?<!\\)"")|(?<token>[\w]+))(\s)*)", options);
+            Regex srx = new Regex(@"((""((?<token>.*?)(?<!\\)"")|(?<token>[\w]+))(\s)*)");
 
             // The section argument is not used by the INI parser, so keys from the first section
             // in the file are all imported.
@@ -1145,10 +1141,8 @@ namespace debugbot
         private bool _bSilent;
         private bool _bVerbose;
         private string _destDir;
-        private clsModuleMap
-        _modmap;
-        private ArrayList
-        _frameworks;
+        private clsModuleMap _modmap;
+        private ArrayList _frameworks;
         private string _apiKitPath;   
     }
 }
