@@ -1,5 +1,5 @@
 // --------------------------------------------------------------------
-// clsMisc.cs : 1.0.0.0
+// clsCLExec.cs : 1.0.0.0
 //
 // BREWMP Platform VerificationSuite utility
 //

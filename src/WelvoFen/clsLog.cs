@@ -18,7 +18,7 @@ namespace WelvoFen
         private StreamWriter logfile;
 
         ///////////////////////////////////////////////////////////////////////
-        // Destructor ~Log(): this may be called most of the time
+        // Destructor ~clsLog(): this may be called most of the time
         // or explicitly by the caller using log CloseLog() 
         // method.
         ///////////////////////////////////////////////////////////////////////

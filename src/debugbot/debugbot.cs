@@ -547,7 +547,7 @@ namespace debugbot
         private string DoApiKitCommand()
         {
             Array parms;
-            string apiKitParms = "";
+            string apiKitPath = "";
 
             if (cp.GetCommamd("apikit", out parms) == 0)
             {
@@ -578,7 +578,7 @@ namespace debugbot
 
                             // Set only after testbot returns, so an empty string here means no API
                             // kit, which Execute uses to choose the platform path.
-                            apiKitParms = apikitdir;
+                            apiKitPath = apikitdir;
                         }
                         catch (Exception e)
                         {
@@ -617,7 +617,7 @@ namespace debugbot
                 }
             }
             
-            return apiKitParms;
+            return apiKitPath;
         }
 
         /// <summary>
